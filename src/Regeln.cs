@@ -7,8 +7,6 @@ namespace Lanvevex.Launcher
 {
     // Das Urteil ueber eine gefundene Datei und die Pruefregel dazu.
 
-    enum Urteil { Erlaubt, Unbekannt, Verboten }
-
     class Fund
     {
         public string Pfad;

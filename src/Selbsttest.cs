@@ -409,7 +409,7 @@ namespace Lanvevex.Launcher
 
             // Ohne Update-Liste gilt der feste Server, und ohne Spielstart
             // gilt die Prüfung als veraltet und wird neu geladen (#60, #24)
-            Soll(new Liste().ServerHost == "samp.spielgemeinschaft.example" && new Liste().ServerPort == 40038,
+            Soll(new Liste().ServerHost == Liste.NotHost && new Liste().ServerPort == 40038,
                  "Ohne Update-Liste gilt die feste Serveradresse");
             // Passing false means the game has not been started, so the result is treated as
             // outdated.
