@@ -53,11 +53,12 @@ namespace Lanvevex.Launcher
                         using (Process alt = Process.GetProcessById(pid)) alt.WaitForExit(30000);
                 }
                 catch (ArgumentException) { }                   // läuft schon nicht mehr
-                // Die alte Datei kann noch kurz in Gebrauch sein.
+                // Die alte Datei kann noch kurz in Gebrauch sein; Windows meldet das als
+                // Freigabe- oder Zugriffsfehler.
                 for (int versuch = 1; ; versuch++)
                 {
                     try { File.Copy(Pfade.Exe, ziel, true); break; }
-                    catch (IOException) when (versuch < 20) { Thread.Sleep(250); }
+                    catch (Exception e) when (versuch < 20 && (e is IOException || e is UnauthorizedAccessException)) { Thread.Sleep(250); }
                 }
                 Log.Zeile("Launcher ersetzt: " + ziel);
             }
