@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using Xunit;
 
 // Die Tests teilen Pfade.Daten und launcher.lokal.json neben starten.exe.
@@ -33,6 +35,16 @@ namespace Lanvevex.Launcher.Tests
         }
 
         public static Liste MitAnticheat(string ac) => new Liste { Geladen = true, Roh = J.Lies("{\"anticheat\":" + ac + "}") };
+
+        // Ein Loopback-Port, an dem gerade niemand horcht.
+        public static int FreierPort()
+        {
+            TcpListener frei = new TcpListener(IPAddress.Loopback, 0);
+            frei.Start();
+            int port = ((IPEndPoint)frei.LocalEndpoint).Port;
+            frei.Stop();
+            return port;
+        }
 
         public static string Ordner()
         {

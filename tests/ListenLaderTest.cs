@@ -1,6 +1,4 @@
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using Xunit;
 
 namespace Lanvevex.Launcher.Tests
@@ -41,11 +39,7 @@ namespace Lanvevex.Launcher.Tests
             AusDemCache(Gemeinsam.Laden(Gemeinsam.Adresse(Path.Combine(Gemeinsam.Daten, "alt", "launcher.json"))),
                 "Die Update-Liste ist älter als die zuletzt geladene.");
 
-            TcpListener frei = new TcpListener(IPAddress.Loopback, 0);
-            frei.Start();
-            int port = ((IPEndPoint)frei.LocalEndpoint).Port;
-            frei.Stop();
-            AusDemCache(Gemeinsam.Laden("http://127.0.0.1:" + port + "/launcher.json"), "Keine Verbindung zum Update-Server.");
+            AusDemCache(Gemeinsam.Laden("http://127.0.0.1:" + Gemeinsam.FreierPort() + "/launcher.json"), "Keine Verbindung zum Update-Server.");
         }
 
         private static void AusDemCache(Liste l, string fehler)

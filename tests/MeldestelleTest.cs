@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -23,10 +22,7 @@ namespace Lanvevex.Launcher.Tests
         [Fact]
         public void MeldungErreichtDenServer()
         {
-            TcpListener frei = new TcpListener(IPAddress.Loopback, 0);
-            frei.Start();
-            string basis = "http://127.0.0.1:" + ((IPEndPoint)frei.LocalEndpoint).Port + "/";
-            frei.Stop();
+            string basis = "http://127.0.0.1:" + Gemeinsam.FreierPort() + "/";
             using (HttpListener horch = new HttpListener())
             {
                 horch.Prefixes.Add(basis);
