@@ -27,6 +27,7 @@ namespace Lanvevex.Launcher {
 		private Liste liste = new Liste();
 		private PruefErgebnis pruef = new PruefErgebnis();
 		private SyncStand sync = new SyncStand();
+		private ServerStand stand;
 		private readonly List<Fund> laufzeit = new List<Fund>();
 		private Process spiel;
 		private CancellationTokenSource wachAbbruch, ladeAbbruch;
@@ -85,7 +86,10 @@ namespace Lanvevex.Launcher {
 			E<Button>("ReparBtn").Click += async (s, a) => {
 				Hinweis("Prüfe die Spieldateien …");
 				await SyncPruefen();
-				Hinweis(sync.Fehlend == 0 ? "Alle Spieldateien sind vollständig."
+				// Without a loaded list or a valid folder no check ran, so the old count says nothing.
+				Hinweis(!liste.Geladen ? (liste.Fehler.Length > 0 ? liste.Fehler : "Die Update-Liste ist noch nicht geladen.")
+					: !Gta.OrdnerOk(ein.GtaOrdner) ? "Bitte den Ordner mit gta_sa.exe wählen."
+					: sync.Fehlend == 0 ? "Alle Spieldateien sind vollständig."
 					: sync.Fehlend == 1 ? "1 Datei fehlt oder ist veraltet. Sie wird beim Verbinden geladen."
 					: sync.Fehlend + " Dateien fehlen oder sind veraltet. Sie werden beim Verbinden geladen.");
 			};
@@ -120,7 +124,7 @@ namespace Lanvevex.Launcher {
 
 			StartZustand();
 			ZeigePruefung();
-			ZeigeServer(null);
+			ZeigeServer(stand);
 			ZeigeUpdate();
 		}
 
@@ -510,7 +514,7 @@ namespace Lanvevex.Launcher {
 					Task nw = NewsLaden();
 					Task sy = SyncPruefen();
 					ServerStand s = await ab;
-					if (host.Length > 0) ZeigeServer(s);
+					if (host.Length > 0) ZeigeServer(stand = s);
 					await nw;
 					await sy;
 				}
@@ -584,7 +588,7 @@ namespace Lanvevex.Launcher {
 			return true;
 		}
 
-		private void OrdnerWaehlen() {
+		private async void OrdnerWaehlen() {
 			var d = new System.Windows.Forms.FolderBrowserDialog {
 				Description = "Ordner von GTA San Andreas wählen (darin liegt gta_sa.exe)",
 				ShowNewFolderButton = false,
@@ -599,8 +603,10 @@ namespace Lanvevex.Launcher {
 				ein.GtaOrdner = d.SelectedPath;
 				ein.Speichern();
 				StartZustand();
-				Pruefen();
-				SyncPruefen();
+				// A scan of the old folder is awaited first, or Pruefen would return without scanning.
+				while (pruefLaeuft) await Task.Delay(100);
+				_ = Pruefen();
+				_ = SyncPruefen();
 			}
 		}
 
