@@ -27,7 +27,7 @@ namespace Lanvevex.Launcher {
 		private Liste liste = new Liste();
 		private PruefErgebnis pruef = new PruefErgebnis();
 		private SyncStand sync = new SyncStand();
-		private ServerStand stand;
+		private ServerStand server;
 		private readonly List<Fund> laufzeit = new List<Fund>();
 		private Process spiel;
 		private CancellationTokenSource wachAbbruch, ladeAbbruch;
@@ -124,7 +124,7 @@ namespace Lanvevex.Launcher {
 
 			StartZustand();
 			ZeigePruefung();
-			ZeigeServer(stand);
+			ZeigeServer(server);
 			ZeigeUpdate();
 		}
 
@@ -514,7 +514,7 @@ namespace Lanvevex.Launcher {
 					Task nw = NewsLaden();
 					Task sy = SyncPruefen();
 					ServerStand s = await ab;
-					if (host.Length > 0) ZeigeServer(stand = s);
+					if (host.Length > 0) ZeigeServer(server = s);
 					await nw;
 					await sy;
 				}

@@ -99,7 +99,7 @@ namespace Lanvevex.Launcher
         public static string Ziel(string gta, string rel)
         {
             if (!PfadSicher(rel)) throw new InvalidDataException("Unzulässiger Pfad: " + rel);
-            string basis = Path.GetFullPath(Path.GetFullPath(gta).TrimEnd('\\') + "\\");
+            string basis = Path.GetFullPath(gta).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
             string ziel = Path.GetFullPath(Path.Combine(basis, rel));
             if (!ziel.StartsWith(basis, StringComparison.OrdinalIgnoreCase))
                 throw new InvalidDataException("Unzulässiger Pfad: " + rel);
