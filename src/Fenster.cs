@@ -241,14 +241,14 @@ namespace Lanvevex.Launcher {
 		private void Hinweis(string text) { E<TextBlock>("EinText").Text = text; }
 
 		private void Balken(double anteil) {
-			var sp = E<Border>("BarBox");
+			var rahmen = E<Border>("BarBox");
 			// Hidden instead of Collapsed keeps the bar's space, so the layout does not jump. Any
 			// negative value hides it.
-			sp.Visibility = anteil < 0 ? Visibility.Hidden : Visibility.Visible;
+			rahmen.Visibility = anteil < 0 ? Visibility.Hidden : Visibility.Visible;
 			if (anteil >= 0) {
 				// The share is clamped to 0..1. For example, 0.5 on a 300-pixel box gives a
 				// 150-pixel bar.
-				E<Border>("Bar").Width = Math.Max(0, Math.Min(1, anteil)) * sp.ActualWidth;
+				E<Border>("Bar").Width = Math.Max(0, Math.Min(1, anteil)) * rahmen.ActualWidth;
 			}
 		}
 

@@ -81,9 +81,9 @@ namespace Lanvevex.Launcher
                                         // parallel ein Timer: kommt StillstandMs lang nichts an,
                                         // wird der Download abgebrochen.
                                         Task<int> lesen = ein.ReadAsync(puffer, 0, puffer.Length, abbruch);
-                                        Task als = await Task.WhenAny(lesen, Task.Delay(StillstandMs, k.Token)).ConfigureAwait(false);
+                                        Task erste = await Task.WhenAny(lesen, Task.Delay(StillstandMs, k.Token)).ConfigureAwait(false);
                                         k.Cancel();
-                                        if (!ReferenceEquals(als, lesen))
+                                        if (!ReferenceEquals(erste, lesen))
                                         {
                                             // Ein späterer Fehler des hängenden Lesens wird
                                             // abgeholt, damit er nicht unbeobachtet bleibt.

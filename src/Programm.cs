@@ -12,16 +12,16 @@ static class Programm
     static int Main(string[] args)
     {
         // Selbstersetzung: ersetzt die Datei und startet danach neu, sofern nicht --nicht-starten angegeben ist.
-        int ziel = Array.IndexOf(args, "--ersetze");
+        int ersetze = Array.IndexOf(args, "--ersetze");
         // The target path and the process id must both follow the flag; with only one of them,
         // this branch is skipped and the normal start runs.
-        if (ziel >= 0 && ziel + 2 < args.Length)
+        if (ersetze >= 0 && ersetze + 2 < args.Length)
         {
             int pid = 0;
             // A non-numeric or missing id leaves pid at 0.
-            int.TryParse(args[ziel + 2], out pid);
+            int.TryParse(args[ersetze + 2], out pid);
             var nachher = !args.Contains("--nicht-starten");
-            var ergebnis = SelbstUpdate.Ersetze(args[ziel + 1], pid, nachher);
+            var ergebnis = SelbstUpdate.Ersetze(args[ersetze + 1], pid, nachher);
             // The message only appears when a restart is expected, so a silent replace
             // (--nicht-starten) reports failure through the exit code alone.
             if (ergebnis != 0 && nachher)
@@ -53,12 +53,12 @@ static class Programm
         var einst = Einstellungen.Laden();
         Log.Zeile("Start Version " + Pfade.Version + (args.Length > 0 ? " " + string.Join(" ", args) : ""));
 
-        int probe = Array.IndexOf(args, "--selbsttest");
-        if (probe >= 0 && probe + 1 < args.Length)
-            return Selbsttest.Lauf(args[probe + 1]);
-        int liste = Array.IndexOf(args, "--netzprobe");
-        if (liste >= 0 && liste + 1 < args.Length)
-            return Selbsttest.Netzprobe(args[liste + 1]);
+        int selbsttest = Array.IndexOf(args, "--selbsttest");
+        if (selbsttest >= 0 && selbsttest + 1 < args.Length)
+            return Selbsttest.Lauf(args[selbsttest + 1]);
+        int netzprobe = Array.IndexOf(args, "--netzprobe");
+        if (netzprobe >= 0 && netzprobe + 1 < args.Length)
+            return Selbsttest.Netzprobe(args[netzprobe + 1]);
 
         // Bildprüfung: zeichnet die dunkle und die helle Darstellung und beendet sich danach
         int bildprobe = Array.IndexOf(args, "--bild");

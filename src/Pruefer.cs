@@ -76,8 +76,8 @@ namespace Lanvevex.Launcher
 
         static bool IstModul(string pfad)
         {
-            var name = Path.GetExtension(pfad).ToLowerInvariant();
-            return Endungen.Contains(name);
+            var endung = Path.GetExtension(pfad).ToLowerInvariant();
+            return Endungen.Contains(endung);
         }
 
         // Prüft alle Dateien, die GTA laden kann.

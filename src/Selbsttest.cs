@@ -201,13 +201,13 @@ namespace Lanvevex.Launcher
             // Plain http must be refused before any connection is made.
             try { Netz.Hole("http://example.com/x").Wait(); } catch { einHttp = true; }
             Soll(einHttp, "Unverschlüsseltes http wird abgelehnt");
-            bool zu = false;
+            bool zuGross = false;
             // The same download with 10 in the argument slot this test uses as the size limit. It
             // must fail with InvalidDataException and leave no partial file.
             try { Netz.Lade(new Uri(Path.Combine(web, "launcher.json")).AbsoluteUri, Path.Combine(gta, "gross.dll"),
                 new string('0', 64), 0, null, CancellationToken.None, 10, 0).Wait(); }
-            catch (AggregateException e) { zu = e.InnerException is InvalidDataException; }
-            Soll(zu && !File.Exists(Path.Combine(gta, "gross.dll.teil")), "Zu große Datei wird abgelehnt");
+            catch (AggregateException e) { zuGross = e.InnerException is InvalidDataException; }
+            Soll(zuGross && !File.Exists(Path.Combine(gta, "gross.dll.teil")), "Zu große Datei wird abgelehnt");
             // ein Server, der mitten in der Datei stehen bleibt: der
             // Herunterlader bricht zwischen zwei Stücken ab und räumt auf
             // (#43)
@@ -344,11 +344,11 @@ namespace Lanvevex.Launcher
             Soll(verbot.Gesperrt && verbot.Verboten == 1, "Verbotener Name sperrt den Start");
             File.Delete(Path.Combine(gta, "cleo", "s0beit_aim.cs"));
             // Regeln aus der Liste
-            Regeln nach = Regeln.Aus(liste);
+            Regeln regeln = Regeln.Aus(liste);
             string hash = Hash.Sha256Datei(Path.Combine(gta, "fremd.asi"));
-            nach.Verboten[hash] = "Testcheat";
-            Soll(nach.Bewerte("harmlos.asi", hash).Urteil == Urteil.Verboten, "Verbotene Prüfsumme greift auch bei anderem Namen");
-            Soll(nach.Bewerte("irgendwas.dll", liste.Dateien[0].Sha).Urteil == Urteil.Erlaubt, "Dateien der Liste gelten als geprüft");
+            regeln.Verboten[hash] = "Testcheat";
+            Soll(regeln.Bewerte("harmlos.asi", hash).Urteil == Urteil.Verboten, "Verbotene Prüfsumme greift auch bei anderem Namen");
+            Soll(regeln.Bewerte("irgendwas.dll", liste.Dateien[0].Sha).Urteil == Urteil.Erlaubt, "Dateien der Liste gelten als geprüft");
             // Standardnamen: bass.dll ist nur im Hauptordner erlaubt, in
             // cleo/ wird sie vermerkt; Module zählen auf jeder Ebene
             // (#40, #41)
@@ -368,9 +368,9 @@ namespace Lanvevex.Launcher
             string zyklus = Path.Combine(gta, "irgendwo", "schleife");
             // Creates a junction that points back at the game folder. The scan must stop at it and
             // report it, not follow it for ever.
-            ProcessStartInfo vorher = new ProcessStartInfo("cmd.exe", "/c mklink /J \"" + zyklus + "\" \"" + gta + "\"")
+            ProcessStartInfo mklink = new ProcessStartInfo("cmd.exe", "/c mklink /J \"" + zyklus + "\" \"" + gta + "\"")
                 { UseShellExecute = false, CreateNoWindow = true };
-            using (Process junction = Process.Start(vorher)) junction.WaitForExit(10000);
+            using (Process junction = Process.Start(mklink)) junction.WaitForExit(10000);
             try
             {
                 Task<PruefErgebnis> pruef = Pruefer.Ordner(liste, gta, (f, t) => { }, CancellationToken.None, true);
@@ -495,11 +495,11 @@ namespace Lanvevex.Launcher
                 Soll(p.WaitForExit(30000) && p.ExitCode == 0 && File.Exists(kopie) && Hash.Sha256Datei(kopie) == Hash.Sha256Datei(Pfade.Exe),
                     "Selbst-Ersetzen ohne Shell, Pfad mit & ( ) % und Umlaut");
             // Falsche Prüfsumme: wird nicht gestartet
-            bool gestartet = false;
+            bool abgelehnt = false;
             // A hash of 64 zeros must make Einspielen throw InvalidDataException before anything
             // starts.
-            try { SelbstUpdate.Einspielen(kopie, new string('0', 64), ""); } catch (InvalidDataException) { gestartet = true; }
-            Soll(gestartet, "Veränderte Update-Datei wird nicht gestartet");
+            try { SelbstUpdate.Einspielen(kopie, new string('0', 64), ""); } catch (InvalidDataException) { abgelehnt = true; }
+            Soll(abgelehnt, "Veränderte Update-Datei wird nicht gestartet");
             // Gesperrte Datei (wie im Live-Betrieb): sie wird beim Prüfen
             // geöffnet, das Starten muss trotzdem klappen (#37)
             string gesperrtDatei = Path.Combine(ordner, "helfer.exe");
