@@ -686,7 +686,7 @@ namespace Lanvevex.Launcher {
 				await Pruefen(true);
 				// A file whose checksum differs clears the download cache, so the next sync does
 				// not reuse the stale copy.
-				if (pruef.Funde.Any(f => f.Grund == "verändert (Prüfsumme weicht ab)")) Dateien.CacheLeeren();
+				if (pruef.Funde.Any(f => f.Grund == Regeln.GrundVeraendert)) Dateien.CacheLeeren();
 				if (pruef.Gesperrt) {
 					Status(pruef.Sperrgrund, "Err");
 					E<RadioButton>("NAc").IsChecked = true;

@@ -397,7 +397,7 @@ namespace Lanvevex.Launcher
             // gesperrt, nur der Fund wird gemeldet.
             File.AppendAllText(Path.Combine(gta, liste.Dateien[0].Pfad), "x");
             PruefErgebnis veraendert = Pruefer.Ordner(liste, gta, (f, t) => { }, CancellationToken.None, true).Result;
-            Soll(!veraendert.Gesperrt && veraendert.Verboten == 0 && veraendert.Funde.Any(f => f.Grund == "verändert (Prüfsumme weicht ab)"), "Veränderte Datei der Liste wird vermerkt, der Start bleibt erlaubt");
+            Soll(!veraendert.Gesperrt && veraendert.Verboten == 0 && veraendert.Funde.Any(f => f.Grund == Regeln.GrundVeraendert), "Veränderte Datei der Liste wird vermerkt, der Start bleibt erlaubt");
             // Harmlose Datei mit Cheat-Wort im Namen (kein Modul, nicht in
             // der Liste): der Start bleibt erlaubt, kein Verbot (#51, #52).
             File.WriteAllText(Path.Combine(gta, "aimbot_video.txt"), "x");
@@ -409,7 +409,7 @@ namespace Lanvevex.Launcher
 
             // Ohne Update-Liste gilt der feste Server, und ohne Spielstart
             // gilt die Prüfung als veraltet und wird neu geladen (#60, #24)
-            Soll(new Liste().ServerHost == Liste.NotHost && new Liste().ServerPort == 40038,
+            Soll(new Liste().ServerHost == Liste.NotHost && new Liste().ServerPort == Liste.NotPort,
                  "Ohne Update-Liste gilt die feste Serveradresse");
             // Passing false means the game has not been started, so the result is treated as
             // outdated.
