@@ -439,7 +439,7 @@ namespace Lanvevex.Launcher {
 			}
 			foreach (Meldung m in news) {
 				var zeile = new StackPanel { Margin = new Thickness(0, 9, 0, 9), Background = Brushes.Transparent,
-					Cursor = m.Link.Length > 0 ? System.Windows.Input.Cursors.Hand : System.Windows.Input.Cursors.Arrow };
+					Cursor = m.Link.Length > 0 ? Cursors.Hand : Cursors.Arrow };
 				zeile.Children.Add(new TextBlock { Text = m.Titel, FontWeight = FontWeights.Bold, Foreground = B("Ink"), TextTrimming = TextTrimming.CharacterEllipsis });
 				zeile.Children.Add(new TextBlock { Text = m.Wo, Foreground = B("Muted"), FontSize = 12.5 });
 				string link = m.Link;
@@ -872,7 +872,7 @@ namespace Lanvevex.Launcher {
 				E<RadioButton>(n).IsChecked = true;
 				// Waiting for ApplicationIdle lets layout and rendering of the newly shown page
 				// finish before the capture.
-				W.Dispatcher.Invoke(() => { }, System.Windows.Threading.DispatcherPriority.ApplicationIdle);
+				W.Dispatcher.Invoke(() => { }, DispatcherPriority.ApplicationIdle);
 				var seite = (FrameworkElement)W.Content;
 				// Twice the window size at 192 dpi gives a sharp image at the same logical size.
 				var bild = new RenderTargetBitmap((int)W.Width * 2, (int)W.Height * 2, 192, 192, PixelFormats.Pbgra32);

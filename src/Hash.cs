@@ -12,7 +12,7 @@ namespace Lanvevex.Launcher
             using (var sha = new SHA256Cng()) return Hex(sha.ComputeHash(daten));
         }
 
-        public static string Sha256(System.IO.Stream strom)
+        public static string Sha256(Stream strom)
         {
             using (var sha = new SHA256Cng()) return Hex(sha.ComputeHash(strom));
         }

@@ -69,7 +69,7 @@ namespace Lanvevex.Launcher
                         using (HttpResponseMessage antwort = u.IsFile ? null : await Http.GetAsync(u, HttpCompletionOption.ResponseHeadersRead, abbruch).ConfigureAwait(false))
                         {
                             if (antwort != null) antwort.EnsureSuccessStatusCode();
-                            using (Stream ein = u.IsFile ? (Stream)new FileStream(u.LocalPath, FileMode.Open, FileAccess.Read, FileShare.Read, 65536)
+                            using (Stream ein = u.IsFile ? new FileStream(u.LocalPath, FileMode.Open, FileAccess.Read, FileShare.Read, 65536)
                                                          : await antwort.Content.ReadAsStreamAsync().ConfigureAwait(false))
                             {
                                 while (true)

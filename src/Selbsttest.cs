@@ -436,7 +436,7 @@ namespace Lanvevex.Launcher
 
             // Starten mit DLL: ping.exe aus Windows lädt dbghelp.dll, der
             // Wächter liest seine Module
-            string systemOrdner = System.Environment.SystemDirectory;
+            string systemOrdner = Environment.SystemDirectory;
             string dll = Path.Combine(systemOrdner, "dbghelp.dll");
             Process prozess = null;
             try
